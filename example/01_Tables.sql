@@ -1,0 +1,2 @@
+CREATE TABLE [Sales].[dbo].[Orders] (Id INT PRIMARY KEY, ItemId INT NOT NULL);
+GO
