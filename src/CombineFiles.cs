@@ -101,9 +101,8 @@ namespace IXRIFEN.Tools.CombineFiles
             // With no resolver, external DTDs and entities referenced by the config are not
             // fetched.
             doc.XmlResolver = null;
-            // The relative name is resolved against the current working directory, while script
-            // and output paths use the executable's folder.
-            doc.Load(xmlFileName);
+            // Read from the executable's folder, like the scripts and outputs.
+            doc.Load(string.Format(@"{0}\{1}", directoryName, xmlFileName));
 
             XmlNodeList nodes = doc.SelectNodes(@"//configuration/files/file");
             foreach (XmlNode node in nodes)
