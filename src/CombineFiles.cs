@@ -107,13 +107,13 @@ namespace IXRIFEN.Tools.CombineFiles
             XmlNodeList nodes = doc.SelectNodes(@"//configuration/files/file");
             foreach (XmlNode node in nodes)
             {
-                lstFiles.Add(node.Attributes["name"].Value.ToString());
+                lstFiles.Add(node.Attributes["name"].Value);
             }
 
             nodes = doc.SelectNodes(@"//configuration/dbs/db");
             foreach (XmlNode node in nodes)
             {
-                lstDbs.Add(node.Attributes["name"].Value.ToString());
+                lstDbs.Add(node.Attributes["name"].Value);
             }
 
             nodes = doc.SelectNodes(@"//configuration/outputs/output");
@@ -121,9 +121,9 @@ namespace IXRIFEN.Tools.CombineFiles
             {
                 // A missing prefix, suffix or name attribute throws here, and Main reports it
                 // without writing any output.
-                lstOutputs.Add(new OutputInfo(node.Attributes["prefix"].Value.ToString(),
-                                              node.Attributes["suffix"].Value.ToString(),
-                                              node.Attributes["name"].Value.ToString()));
+                lstOutputs.Add(new OutputInfo(node.Attributes["prefix"].Value,
+                                              node.Attributes["suffix"].Value,
+                                              node.Attributes["name"].Value));
             }
         }
     }
